@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Drawing;
@@ -170,6 +171,7 @@ namespace MultiTaskIndicator
          @"
                         //]]>
                         </script>");
+         sr.Dispose();
       }
 
       /// <summary>
@@ -419,11 +421,11 @@ namespace MultiTaskIndicator
             e.CurrentLabel.RenderControl(hwTemp);
    
             StringBuilder sb = new StringBuilder();
-            Anthem.Manager.WriteValue(sb, hwTemp.InnerWriter.ToString());
-            // Anthem.Manager.WriteValue writes the string as a quoted literal; cutting the first
-            // and last character drops the quotes so the text fits inside the single quotes of the
-            // StartTask/TaskFinished call. For a label rendering as <span>Hi</span> the literal is
-            // the quoted span markup and the result is the same text without its quotes.
+            Anthem.Manager.WriteValue(sb, HttpUtility.JavaScriptStringEncode(hwTemp.InnerWriter.ToString()));
+            // The markup is first encoded for the single quotes of the StartTask/TaskFinished call,
+            // then Anthem.Manager.WriteValue writes that as a quoted literal for the double quotes of
+            // the setTimeout around it; cutting the first and last character drops those quotes.
+            // For a label rendering as <span>Hi</span> the result is the span markup, escaped twice.
             return sb.ToString().Substring(1, sb.Length - 2);
          }
          else

@@ -8,11 +8,12 @@ const path = require('node:path');
 const { chromium } = require('playwright-core');
 
 const base = 'http://127.0.0.1:8181/';
-const wrongPage = path.join(__dirname, '../example/WrongImageID.aspx');
+const testPages = ['WrongImageID.aspx', 'BoundLabel.aspx'];
 let server, browser;
 
 before(async () => {
-   fs.copyFileSync(path.join(__dirname, 'WrongImageID.aspx'), wrongPage);
+   for (const name of testPages)
+      fs.copyFileSync(path.join(__dirname, name), path.join(__dirname, '../example', name));
    server = spawn('bash', [path.join(__dirname, '../example/serve.sh')],
       { env: { ...process.env, PORT: '8181', FASTCGI_PORT: '9181' }, stdio: ['ignore', 2, 2], detached: true });
    for (let tries = 0; !(await fetch(base + 'Default.aspx').then(r => r.ok, () => false)); tries++)
@@ -27,7 +28,8 @@ before(async () => {
 after(async () => {
    await browser?.close();
    process.kill(-server.pid);
-   fs.rmSync(wrongPage);
+   for (const name of testPages)
+      fs.rmSync(path.join(__dirname, '../example', name));
 });
 
 // Opens a page and records in window.shown each state a row is shown in, in order:
@@ -100,4 +102,13 @@ test('an ImageID naming no control of the row is refused with its message, and n
    await page.click('text=Start');
    assert.strictEqual((await dialog).message(), 'The ImageID property has an invalid value. Make sure the image control exists.');
    assert.deepStrictEqual(await page.evaluate(() => shown), []);
+});
+
+test('a label whose text holds an apostrophe is shown as it is, processing and then finished', async () =>
+{
+   const page = await open('BoundLabel.aspx');
+   await page.click('text=Start');
+   await page.waitForTimeout(1500);
+   assert.deepStrictEqual(await page.evaluate(() => shown), ["it's processing.png it's ", "it's finished.png it's ",
+      "O'Brien processing.png O'Brien ", "O'Brien finished.png O'Brien "]);
 });
