@@ -8,12 +8,11 @@ const path = require('node:path');
 const { chromium } = require('playwright-core');
 
 const base = 'http://127.0.0.1:8181/';
-const testPages = ['WrongImageID.aspx', 'BoundLabel.aspx'];
+const testPage = path.join(__dirname, '../example/TestGrid.aspx');
 let server, browser;
 
 before(async () => {
-   for (const name of testPages)
-      fs.copyFileSync(path.join(__dirname, name), path.join(__dirname, '../example', name));
+   fs.copyFileSync(path.join(__dirname, 'TestGrid.aspx'), testPage);
    server = spawn('bash', [path.join(__dirname, '../example/serve.sh')],
       { env: { ...process.env, PORT: '8181', FASTCGI_PORT: '9181' }, stdio: ['ignore', 2, 2], detached: true });
    for (let tries = 0; !(await fetch(base + 'Default.aspx').then(r => r.ok, () => false)); tries++)
@@ -28,8 +27,7 @@ before(async () => {
 after(async () => {
    await browser?.close();
    process.kill(-server.pid);
-   for (const name of testPages)
-      fs.rmSync(path.join(__dirname, '../example', name));
+   fs.rmSync(testPage);
 });
 
 // Opens a page and records in window.shown each state a row is shown in, in order:
@@ -96,7 +94,7 @@ test('Cancel stops the run after the current row; Start again runs every row', a
 
 test('an ImageID naming no control of the row is refused with its message, and no row changes', async () =>
 {
-   const page = await open('WrongImageID.aspx');
+   const page = await open('TestGrid.aspx?ImageID=Missing');
    page.on('dialog', dialog => dialog.dismiss());
    const dialog = page.waitForEvent('dialog');
    await page.click('text=Start');
@@ -106,7 +104,7 @@ test('an ImageID naming no control of the row is refused with its message, and n
 
 test('a label whose text holds an apostrophe is shown as it is, processing and then finished', async () =>
 {
-   const page = await open('BoundLabel.aspx');
+   const page = await open('TestGrid.aspx');
    await page.click('text=Start');
    await page.waitForTimeout(1500);
    assert.deepStrictEqual(await page.evaluate(() => shown), ["it's processing.png it's ", "it's finished.png it's ",

@@ -1,12 +1,14 @@
 <%@ Page Language="C#" %>
 <%@ Register Assembly="MultiTaskIndicator" Namespace="MultiTaskIndicator" TagPrefix="mti" %>
 <script runat="server">
-   // Test page, copied into example/ by the tests: each row's label is bound to text with an apostrophe.
+   // Test page, copied into example/ by the tests: each row's label is bound to text with an apostrophe,
+   // and the query string ImageID, if given, names the grid's image control.
 
    protected void Page_Load(object sender, EventArgs e)
    {
       if (!IsPostBack)
       {
+         Grid.ImageID = Request.QueryString["ImageID"] ?? Grid.ImageID;
          Grid.ProcessingImageURL = "processing.png";
          Grid.TaskFinishedImageURL = "finished.png";
          Grid.DataSource = new string[] { "it's", "O'Brien" };
