@@ -143,7 +143,7 @@ namespace MultiTaskIndicator
          Stream str = typeof(MultiTaskIndicator).Assembly.GetManifestResourceStream("MultiTaskIndicator.MultiTaskIndicator.js");
          StreamReader sr = new StreamReader(str);
 
-         string ieOnly = "";
+         string outerHTMLSetter = "";
 
          // if non-IE browser, use this function to simulate IE's outerHTML function, 
          // which is used when the content of a Label is updated on the client side.
@@ -151,7 +151,7 @@ namespace MultiTaskIndicator
          {
             // Non-IE browsers get an outerHTML setter built on a Range fragment, because the
             // client code swaps the label by assigning outerHTML.
-            ieOnly =
+            outerHTMLSetter =
                @"if(HTMLElement)
 										{   
 											HTMLElement.prototype.__defineSetter__('outerHTML', function (sHTML) {
@@ -167,7 +167,7 @@ namespace MultiTaskIndicator
             // include the Javascript code
             @"<script type=""text/javascript"">
                         //![CDATA[
-                        " + ieOnly + sr.ReadToEnd() +
+                        " + outerHTMLSetter + sr.ReadToEnd() +
          @"
                         //]]>
                         </script>");
